@@ -29,7 +29,7 @@ namespace PlantGameLauncher
             string agent;
             try { agent = await Download(GameConfig.Site + GameConfig.KernelJar).ConfigureAwait(false); }
             catch (Exception) { File.Delete(mod); throw; }
-            string md = Path.Combine(InstallLocator.GameDir, GameConfig.ModDir);
+            string md = InstallLocator.File_(GameConfig.ModDir);
             Directory.CreateDirectory(md);
             Place(mod, Path.Combine(md, GameConfig.ModFile));
             Place(agent, InstallLocator.File_(GameConfig.AgentJar));
