@@ -86,17 +86,19 @@ namespace PlantGameLauncher
                 if (File.Exists(p)) AddUnique(c, p);
             }
 
+            Process pr = null;
             try
             {
                 ProcessStartInfo si = new ProcessStartInfo("where", "java");
                 si.UseShellExecute = false;
                 si.RedirectStandardOutput = true;
                 si.CreateNoWindow = true;
-                Process pr = Process.Start(si);
+                pr = Process.Start(si);
                 string[] lines = pr.StandardOutput.ReadToEnd().Split(
                     new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
-                // Output is already read to the end above, so this wait only bounds the exit.
-                pr.WaitForExit(3000);
+                // Output is already read to the end above, so this wait only bounds the exit; a
+                // process still running after it is killed.
+                if (!pr.WaitForExit(3000)) { try { pr.Kill(); } catch (Exception) { } }
                 for (int i = 0; i < lines.Length; i++)
                 {
                     string f = lines[i].Trim();
@@ -104,6 +106,7 @@ namespace PlantGameLauncher
                 }
             }
             catch (Exception) { }
+            finally { if (pr != null) pr.Dispose(); }
 
             string pf = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
             string px = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86);
@@ -190,6 +193,7 @@ namespace PlantGameLauncher
         /// </summary>
         public static string Version(string exe, string args)
         {
+            Process pr = null;
             try
             {
                 // -version writes to stderr, not stdout: capture both streams.
@@ -200,7 +204,7 @@ namespace PlantGameLauncher
                 si.CreateNoWindow = true;
                 si.StandardErrorEncoding = Encoding.UTF8;
                 si.StandardOutputEncoding = Encoding.UTF8;
-                Process pr = Process.Start(si);
+                pr = Process.Start(si);
                 Task<string> errT = Task.Factory.StartNew(() => pr.StandardError.ReadToEnd());
                 Task<string> outT = Task.Factory.StartNew(() => pr.StandardOutput.ReadToEnd());
                 // Waits at most 5 s for the process, then kills it; the readers get 1 s more, and
@@ -213,6 +217,7 @@ namespace PlantGameLauncher
                 if (lines.Length > 0) return lines[0].Trim();
             }
             catch (Exception) { }
+            finally { if (pr != null) pr.Dispose(); }
             return "?";
         }
     }
