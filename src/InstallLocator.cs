@@ -14,7 +14,7 @@ namespace PlantGameLauncher
         /// </summary>
         public static string GameDir { get { return AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\', '/'); } }
 
-        public static string File_(string name) { return Path.Combine(GameDir, name); }
+        public static string GameFile(string name) { return Path.Combine(GameDir, name); }
         public static string Join(string a, string b) { return Path.Combine(a, b); }
 
         // Java selection: java must be 21+.
@@ -174,7 +174,7 @@ namespace PlantGameLauncher
 
         public static bool GameInstalled()
         {
-            return File.Exists(File_(GameConfig.ClientJar)) && File.Exists(File_(GameConfig.ServerJar));
+            return File.Exists(GameFile(GameConfig.ClientJar)) && File.Exists(GameFile(GameConfig.ServerJar));
         }
 
         /// <summary>
@@ -184,7 +184,7 @@ namespace PlantGameLauncher
         {
             string md = Path.Combine(InstallLocator.GameDir, GameConfig.ModDir);
             return File.Exists(Path.Combine(md, GameConfig.ModFile))
-                && File.Exists(File_(GameConfig.AgentJar));
+                && File.Exists(GameFile(GameConfig.AgentJar));
         }
 
         /// <summary>

@@ -29,10 +29,10 @@ namespace PlantGameLauncher
             string agent;
             try { agent = await Download(GameConfig.Site + GameConfig.KernelJar).ConfigureAwait(false); }
             catch (Exception) { File.Delete(mod); throw; }
-            string md = InstallLocator.File_(GameConfig.ModDir);
+            string md = InstallLocator.GameFile(GameConfig.ModDir);
             Directory.CreateDirectory(md);
             Place(mod, Path.Combine(md, GameConfig.ModFile));
-            Place(agent, InstallLocator.File_(GameConfig.AgentJar));
+            Place(agent, InstallLocator.GameFile(GameConfig.AgentJar));
         }
 
         // JRE-21 运行时解压到 runtime\；下载站失败时用 JavaFallback 原样的地址
@@ -42,7 +42,7 @@ namespace PlantGameLauncher
             try { zip = await Download(GameConfig.Site + GameConfig.JavaZip).ConfigureAwait(false); }
             catch (Exception) { }
             if (zip == null) zip = await Download(GameConfig.JavaFallback).ConfigureAwait(false);
-            Unzip(zip, InstallLocator.File_(GameConfig.RuntimeDir));
+            Unzip(zip, InstallLocator.GameFile(GameConfig.RuntimeDir));
             InstallLocator.InvalidateJava();
         }
 

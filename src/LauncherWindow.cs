@@ -107,8 +107,8 @@ namespace PlantGameLauncher
             bool mod = InstallLocator.ModInstalled();
             string java = InstallLocator.FindJava();
             string javaText = java == null ? "未找到" : java + "（Java " + InstallLocator.Major(java) + "）";
-            bool client = File.Exists(InstallLocator.File_(GameConfig.ClientJar));
-            bool server = File.Exists(InstallLocator.File_(GameConfig.ServerJar));
+            bool client = File.Exists(InstallLocator.GameFile(GameConfig.ClientJar));
+            bool server = File.Exists(InstallLocator.GameFile(GameConfig.ServerJar));
             states[0].Text = "游戏：" + Yes(game, "已安装", "未安装") + "　模组：" + Yes(mod, "已安装", "未安装")
                 + "　Java：" + javaText;
             states[1].Text = "客户端 " + GameConfig.ClientJar + "：" + Yes(client, "已就绪", "缺失")

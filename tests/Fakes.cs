@@ -32,9 +32,9 @@ namespace PlantGameLauncher.Tests
         static void Clean()
         {
             foreach (string f in new string[] { GameConfig.ClientJar, GameConfig.ServerJar, GameConfig.AgentJar, "args.txt" })
-                File.Delete(InstallLocator.File_(f));
+                File.Delete(InstallLocator.GameFile(f));
             foreach (string d in new string[] { GameConfig.ModDir, GameConfig.RuntimeDir })
-                if (Directory.Exists(InstallLocator.File_(d))) Directory.Delete(InstallLocator.File_(d), true);
+                if (Directory.Exists(InstallLocator.GameFile(d))) Directory.Delete(InstallLocator.GameFile(d), true);
             Environment.SetEnvironmentVariable("JAVA_HOME", null);
             InstallLocator.InvalidateJava();
         }

@@ -10,7 +10,7 @@ namespace PlantGameLauncher.Tests
     {
         readonly LauncherForm form = new LauncherForm();
 
-        static string Read(string name) { return File.ReadAllText(InstallLocator.File_(name)); }
+        static string Read(string name) { return File.ReadAllText(InstallLocator.GameFile(name)); }
 
         [Fact]
         public async Task InstallGameUnpacksAndASecondInstallUpdates()
@@ -53,7 +53,7 @@ namespace PlantGameLauncher.Tests
                 site.Files[GameConfig.ModJar] = new byte[] { 1 };
                 Exception mod = await Record.ExceptionAsync(form.InstallMod);
                 Assert.Contains(GameConfig.Site + GameConfig.KernelJar, mod.Message);
-                Assert.False(File.Exists(InstallLocator.File_(Path.Combine(GameConfig.ModDir, GameConfig.ModFile))));
+                Assert.False(File.Exists(InstallLocator.GameFile(Path.Combine(GameConfig.ModDir, GameConfig.ModFile))));
             }
         }
 
@@ -74,7 +74,7 @@ namespace PlantGameLauncher.Tests
 
         static string Run(Func<Process> launch)
         {
-            File.Delete(InstallLocator.File_("args.txt"));
+            File.Delete(InstallLocator.GameFile("args.txt"));
             launch().WaitForExit();
             return Read("args.txt").Trim();
         }
@@ -84,13 +84,13 @@ namespace PlantGameLauncher.Tests
         {
             JavaHome("21.0.8");
             Assert.Contains("游戏未安装", Assert.Throws<InvalidOperationException>(() => form.LaunchGame()).Message);
-            File.WriteAllText(InstallLocator.File_(GameConfig.ClientJar), "");
-            File.WriteAllText(InstallLocator.File_(GameConfig.ServerJar), "");
+            File.WriteAllText(InstallLocator.GameFile(GameConfig.ClientJar), "");
+            File.WriteAllText(InstallLocator.GameFile(GameConfig.ServerJar), "");
 
             Assert.Equal("-jar " + GameConfig.ClientJar, Run(form.LaunchGame));
-            Directory.CreateDirectory(InstallLocator.File_(GameConfig.ModDir));
-            File.WriteAllText(InstallLocator.File_(Path.Combine(GameConfig.ModDir, GameConfig.ModFile)), "");
-            File.WriteAllText(InstallLocator.File_(GameConfig.AgentJar), "");
+            Directory.CreateDirectory(InstallLocator.GameFile(GameConfig.ModDir));
+            File.WriteAllText(InstallLocator.GameFile(Path.Combine(GameConfig.ModDir, GameConfig.ModFile)), "");
+            File.WriteAllText(InstallLocator.GameFile(GameConfig.AgentJar), "");
             Assert.Equal("-javaagent:" + GameConfig.AgentJar + " -jar " + GameConfig.ClientJar, Run(form.LaunchGame));
             Assert.Equal("-jar " + GameConfig.ServerJar, Run(form.LaunchServer));
 
