@@ -27,8 +27,7 @@ namespace PlantGameLauncher
         public const string ModFile = "hotbar.jar";
         public const string RuntimeDir = "runtime";
         /// <summary>
-        /// Lowest accepted Java major version; InstallLocator compares against a literal 21, so
-        /// changing this alone changes nothing there.
+        /// Lowest accepted Java major version.
         /// </summary>
         public const int MinJava = 21;
     }

@@ -48,7 +48,7 @@ namespace PlantGameLauncher
             return a;
         }
 
-        public static bool Usable(string exe) { return Major(exe) >= 21; }
+        public static bool Usable(string exe) { return Major(exe) >= GameConfig.MinJava; }
 
         /// <summary>
         /// Paths compare case-insensitively, matching Windows file names.
@@ -163,7 +163,7 @@ namespace PlantGameLauncher
                 int m = Major(cand[i]);
                 // Candidate order is the preference order: launcher runtime, JAVA_HOME, PATH, then
                 // Program Files.
-                if (m >= 21) { javaCache = cand[i]; return javaCache; }   // earliest 21+
+                if (m >= GameConfig.MinJava) { javaCache = cand[i]; return javaCache; }   // earliest 21+
                 if (m > best) { best = m; firstBelow = cand[i]; }
             }
             // With no 21+ found, returns the highest lower version, or null when none reported a
