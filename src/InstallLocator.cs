@@ -182,7 +182,7 @@ namespace PlantGameLauncher
         /// </summary>
         public static bool ModInstalled()
         {
-            string md = Path.Combine(InstallLocator.GameDir, GameConfig.ModDir);
+            string md = Path.Combine(GameDir, GameConfig.ModDir);
             return File.Exists(Path.Combine(md, GameConfig.ModFile))
                 && File.Exists(GameFile(GameConfig.AgentJar));
         }
